@@ -1,4 +1,3 @@
-using LANNOTO;
 using KBEngine;
 using System.Collections;
 using System.Collections.Generic;
