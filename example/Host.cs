@@ -28,7 +28,7 @@ public class Host
         world = worldGo.AddComponent<World>();
         world.avatarPerfab = Prefab("Prefabs/avatar", typeof(SpriteRenderer), typeof(Animator), typeof(Rigidbody2D), typeof(BoxCollider2D));
         world.avatarPerfab.GetComponent<Rigidbody2D>().mass = 0.25f;
-        world.avatarPerfab.GetComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.6f);
+        world.avatarPerfab.GetComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.7f);
         world.entityPerfab = Prefab("Prefabs/entity", typeof(SpriteRenderer), typeof(Animator));
         worldGo.SetActive(true);
         new GameObject("UI").AddComponent<UI>();
@@ -89,7 +89,7 @@ public class Host
         {
             GameObject map = Prefab("Stage/Map" + i, typeof(SpriteRenderer));
             GameObject floor = Child(map, "Floor", typeof(BoxCollider2D));
-            floor.transform.position = new Vector3(-0.25f, 0.5f, 0);
+            floor.transform.position = new Vector3(-0.25f, 0.45f, 0);
             floor.GetComponent<BoxCollider2D>().size = new Vector2(8f, 1f);
             GameObject gate = Child(map, "Gate", typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(Gate));
             gate.transform.position = new Vector3(3.2f, 1.3f, 0);

@@ -401,7 +401,7 @@ public class World : MonoBehaviour
 
         jumpBtn = UIRoot.transform.Find("JumpBtn").GetComponent<ButtonListener>();
         jumpBtn.PointDownCb = OnClickJumpBtnDown;
-        jumpBtn.PointUpCb = OnClickJumpBtnDown;
+        jumpBtn.PointUpCb = OnClickJumpBtnUp;
 
         videoBtn = UIRoot.transform.Find("Video").GetComponent<Button>();
         videoBtn.onClick.AddListener(OnClickVideoBtn);

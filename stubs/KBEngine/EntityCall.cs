@@ -12,6 +12,7 @@ namespace KBEngine
 
         protected void sendCall(string method, params object[] args)
         {
+            UnityEngine.Debug.Log("server: " + method + "(" + string.Join(", ", args) + ")");
             KBEngineApp.app.server.Call(entity.id, method, args);
         }
     }

@@ -107,11 +107,12 @@ namespace UnityEngine
         {
             velocity += new Vector2(0f, gravity * gravityScale * step) + force / mass * step;
             force = Vector2.zero;
-            bool solid = Bottom(out float before, out Vector2 min, out Vector2 max);
+            bool solid = Bottom(out float bottom, out Vector2 min, out Vector2 max);
+            float centre = (min.y + max.y) / 2f;
             transform.position += new Vector3(velocity.x * step, velocity.y * step, 0f);
             if (solid && velocity.y <= 0f)
             {
-                Bottom(out float bottom, out min, out max);
+                Bottom(out bottom, out min, out max);
                 foreach (Collider2D c in colliders)
                 {
                     if (!Physics2D.Solid(c) || Owns(c))
@@ -119,7 +120,7 @@ namespace UnityEngine
                         continue;
                     }
                     c.GetBounds(out Vector2 cMin, out Vector2 cMax);
-                    if (before >= cMax.y - 1e-3f && bottom < cMax.y && min.x < cMax.x && max.x > cMin.x)
+                    if (centre >= cMax.y && bottom < cMax.y && min.x < cMax.x && max.x > cMin.x)
                     {
                         transform.position += new Vector3(0f, cMax.y - bottom, 0f);
                         bottom = cMax.y;
