@@ -7,6 +7,7 @@ public class StartTests
     [Fact]
     public void StartsOnStageOneAgainstTheServer()
     {
+        UnityEngine.Random.InitState(1);
         Host host = new Host("Alice");
         host.RunFrames(120);
         string screen = host.Show();
