@@ -134,6 +134,7 @@ public class ADSDK : Utils.Singleton<ADSDK>
         Jo.Call("InitGDT", appId);
 
         Debug.LogError("InitGDT2");
+        InitGDTRewardVideo(gdtRewardCode1, gdtRewardCode2, gdtRewardCode3);
     }
 
     public void InitGDTRewardVideo(string codeId1, string codeId2, string codeId3)
