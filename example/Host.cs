@@ -75,10 +75,10 @@ public class Host
         return Child(parent, name, all);
     }
 
-    static GameObject WithText(GameObject parent, string name, params Type[] components)
+    static GameObject WithText(GameObject parent, string name, string label, params Type[] components)
     {
         GameObject go = UIObject(parent, name, components);
-        UIObject(go, "Text", typeof(Text));
+        UIObject(go, "Text", typeof(Text)).GetComponent<Text>().text = label;
         return go;
     }
 
@@ -151,22 +151,24 @@ public class Host
         GameObject ui = new GameObject("UIRoot", typeof(RectTransform));
         ui.SetActive(false);
         ui.GetComponent<RectTransform>().sizeDelta = new Vector2(1250, 1000);
-        WithText(ui, "fill", typeof(Image));
-        WithText(ui, "RestartBtn", typeof(Button));
-        WithText(ui, "chatbtn", typeof(Button));
+        WithText(ui, "fill", "", typeof(Image));
+        WithText(ui, "RestartBtn", "Restart", typeof(Button));
+        WithText(ui, "chatbtn", "Chat", typeof(Button));
         GameObject chat = UIObject(ui, "ChatUI");
         UIObject(chat, "InputField", typeof(InputField));
-        WithText(chat, "confirmBtn", typeof(Button));
-        WithText(ui, "talktmp");
+        WithText(chat, "confirmBtn", "Send", typeof(Button));
+        WithText(ui, "talktmp", "");
         UIObject(ui, "TalkPop");
-        WithText(ui, "Rank", typeof(Button));
+        WithText(ui, "Rank", "Rank", typeof(Button));
 
         GameObject rank = UIObject(ui, "RankUI");
         GameObject bg = UIObject(rank, "BG");
         for (int i = 1; i <= 3; i++)
         {
             GameObject tab = UIObject(bg, "btn" + i, typeof(Button));
-            UIObject(tab, "light").SetActive(i == 1);
+            GameObject lit = UIObject(tab, "light", typeof(Text));
+            lit.GetComponent<Text>().text = "lit";
+            lit.SetActive(i == 1);
             UIObject(tab, "dark").SetActive(i != 1);
         }
         GameObject contents = UIObject(bg, "contentbg");
@@ -202,8 +204,8 @@ public class Host
         background.GetComponent<RectTransform>().anchoredPosition = new Vector2(-450, -300);
         stick.GetComponent<VariableJoystick>().background = background.GetComponent<RectTransform>();
         UIObject(ui, "JumpBtn", typeof(ButtonListener));
-        WithText(ui, "Video", typeof(Button));
-        WithText(ui, "TipTmp");
+        WithText(ui, "Video", "Video", typeof(Button));
+        WithText(ui, "TipTmp", "");
         ui.SetActive(true);
     }
 
@@ -321,7 +323,7 @@ public class Host
         }
         foreach (OtherPlayerEntity other in world.othersEntity.Values)
         {
-            sb.AppendLine("other " + other.entity_name + ": " + other.gameObject.transform.position + " " + Animation(other.animator) + (other.render.flipX ? " facing left" : " facing right") + (other.isDead ? " dead" : " alive"));
+            sb.AppendLine("other " + other.entity_name + ": " + other.gameObject.transform.position + " speed " + other.speed + " " + Animation(other.animator) + (other.render.flipX ? " facing left" : " facing right") + (other.isDead ? " dead" : " alive"));
         }
         List<string> sounds = new List<string>();
         foreach (AudioSource source in UnityEngine.Object.FindObjectsOfType<AudioSource>())
