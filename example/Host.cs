@@ -209,7 +209,16 @@ public class Host
         ui.SetActive(true);
     }
 
-    // A touch as Unity's event system sends it: down, up and click on the object's handlers.
+    // Touches go to the object's handlers as Unity's event system sends them.
+    static void Send<T>(GameObject go, PointerEventData data, Action<T, PointerEventData> call)
+    {
+        foreach (T handler in go.GetComponents<T>())
+        {
+            call(handler, data);
+        }
+    }
+
+    // A click: down, up and click.
     public bool Click(string path)
     {
         GameObject go = GameObject.Find(path);
@@ -218,18 +227,9 @@ public class Host
             return false;
         }
         PointerEventData data = new PointerEventData();
-        foreach (IPointerDownHandler handler in go.GetComponents<IPointerDownHandler>())
-        {
-            handler.OnPointerDown(data);
-        }
-        foreach (IPointerUpHandler handler in go.GetComponents<IPointerUpHandler>())
-        {
-            handler.OnPointerUp(data);
-        }
-        foreach (IPointerClickHandler handler in go.GetComponents<IPointerClickHandler>())
-        {
-            handler.OnPointerClick(data);
-        }
+        Send<IPointerDownHandler>(go, data, (h, d) => h.OnPointerDown(d));
+        Send<IPointerUpHandler>(go, data, (h, d) => h.OnPointerUp(d));
+        Send<IPointerClickHandler>(go, data, (h, d) => h.OnPointerClick(d));
         RunFrames(1);
         return true;
     }
@@ -237,24 +237,24 @@ public class Host
     // Holds the stick to one side (-1 left, 1 right) for some frames, then lets go.
     public void Stick(float side, int frames)
     {
-        VariableJoystick stick = world.variableJoystick;
+        GameObject stick = world.variableJoystick.gameObject;
         PointerEventData data = new PointerEventData();
         // Screen pixels about the screen's centre, where UIRoot stands.
-        data.position = (Vector2)stick.background.position + new Vector2(side * 100, 0);
-        stick.OnPointerDown(data);
-        stick.OnDrag(data);
+        data.position = (Vector2)world.variableJoystick.background.position + new Vector2(side * 100, 0);
+        Send<IPointerDownHandler>(stick, data, (h, d) => h.OnPointerDown(d));
+        Send<IDragHandler>(stick, data, (h, d) => h.OnDrag(d));
         RunFrames(frames);
-        stick.OnPointerUp(data);
+        Send<IPointerUpHandler>(stick, data, (h, d) => h.OnPointerUp(d));
         RunFrames(1);
     }
 
     public void Jump()
     {
-        ButtonListener button = world.jumpBtn;
+        GameObject button = world.jumpBtn.gameObject;
         PointerEventData data = new PointerEventData();
-        button.OnPointerDown(data);
+        Send<IPointerDownHandler>(button, data, (h, d) => h.OnPointerDown(d));
         RunFrames(2);
-        button.OnPointerUp(data);
+        Send<IPointerUpHandler>(button, data, (h, d) => h.OnPointerUp(d));
         RunFrames(1);
     }
 

@@ -57,6 +57,7 @@ public class StageTests
     {
         BossEntity boss = host.world.bossEntity;
         boss.go.transform.DOKill();
+        boss.render.DOKill();
         return boss;
     }
 

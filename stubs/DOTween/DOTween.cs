@@ -50,7 +50,7 @@ namespace DG.Tweening
             return t;
         }
 
-        internal static int Kill(Component owner)
+        internal static int Kill(Component target)
         {
             if (runner == null)
             {
@@ -59,8 +59,7 @@ namespace DG.Tweening
             int n = 0;
             foreach (Tween t in runner.tweens.ToArray())
             {
-                Component c = t.target as Component;
-                if (t.active && c != null && c.gameObject == owner.gameObject)
+                if (t.active && t.target == (object)target)
                 {
                     t.active = false;
                     runner.tweens.Remove(t);

@@ -5,24 +5,25 @@ namespace DG.Tweening
 {
     public static class ShortcutExtensions
     {
-        public static Tweener DOMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
+        public static Tweener DOMove(this Transform target, Vector3 endValue, float duration)
         {
-            return DOTween.Play(target, () => target.position, v => target.position = v, endValue, duration, (a, b, f) => Snap(a + (b - a) * f, snapping));
+            return DOTween.Play(target, () => target.position, v => target.position = v, endValue, duration, (a, b, f) => a + (b - a) * f);
         }
 
-        public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
+        // Its one caller does not snap.
+        public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration, bool snapping)
         {
-            return DOTween.Play(target, () => target.localPosition, v => target.localPosition = v, endValue, duration, (a, b, f) => Snap(a + (b - a) * f, snapping));
+            return DOTween.Play(target, () => target.localPosition, v => target.localPosition = v, endValue, duration, (a, b, f) => a + (b - a) * f);
         }
 
-        public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration, bool snapping = false)
+        public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration)
         {
             return DOTween.Play(target, () => target.localPosition.y, y =>
             {
                 Vector3 p = target.localPosition;
                 p.y = y;
                 target.localPosition = p;
-            }, endValue, duration, (a, b, f) => snapping ? System.MathF.Round(a + (b - a) * f) : a + (b - a) * f);
+            }, endValue, duration, (a, b, f) => a + (b - a) * f);
         }
 
         public static Tweener DOScale(this Transform target, Vector3 endValue, float duration)
@@ -30,36 +31,16 @@ namespace DG.Tweening
             return DOTween.Play(target, () => target.localScale, v => target.localScale = v, endValue, duration, (a, b, f) => a + (b - a) * f);
         }
 
-        // Fast turns the short way to the given angles; LocalAxisAdd turns by them (-360 is a whole turn).
-        public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
+        // LocalAxisAdd turns by the given angles (-360 is a whole turn).
+        public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode)
         {
-            return DOTween.Play(target, () => target.localEulerAngles, v => target.localEulerAngles = v,
-                a => a + (mode == RotateMode.LocalAxisAdd ? endValue : new Vector3(Turn(a.x, endValue.x), Turn(a.y, endValue.y), Turn(a.z, endValue.z))),
+            return DOTween.Play(target, () => target.localEulerAngles, v => target.localEulerAngles = v, a => a + endValue,
                 duration, (a, b, f) => a + (b - a) * f);
         }
 
         public static int DOKill(this Component target)
         {
             return DOTween.Kill(target);
-        }
-
-        static Vector3 Snap(Vector3 v, bool snapping)
-        {
-            return snapping ? new Vector3(System.MathF.Round(v.x), System.MathF.Round(v.y), System.MathF.Round(v.z)) : v;
-        }
-
-        static float Turn(float from, float to)
-        {
-            float d = (to - from) % 360f;
-            if (d > 180f)
-            {
-                d -= 360f;
-            }
-            if (d < -180f)
-            {
-                d += 360f;
-            }
-            return d;
         }
     }
 

@@ -14,7 +14,7 @@ namespace KBEngine
 
         public bool isPlayer()
         {
-            return KBEngineApp.app != null && id == KBEngineApp.app.entity_id;
+            return id == KBEngineApp.app.entity_id;
         }
 
         public virtual void onEnterWorld()

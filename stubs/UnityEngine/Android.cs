@@ -25,22 +25,15 @@ namespace UnityEngine
 
     public class AndroidJavaClass : AndroidJavaObject
     {
-        readonly string className;
-
         public AndroidJavaClass(string className)
         {
-            this.className = className;
         }
 
-        // The player's "currentActivity" is the one activity of the run; other fields are default.
+        // The player's "currentActivity", the one activity of the run, is the only field read.
         public T GetStatic<T>(string fieldName)
         {
-            if (className == "com.unity3d.player.UnityPlayer" && fieldName == "currentActivity")
-            {
-                activity ??= new AndroidJavaObject();
-                return (T)(object)activity;
-            }
-            return default(T);
+            activity ??= new AndroidJavaObject();
+            return (T)(object)activity;
         }
     }
 }

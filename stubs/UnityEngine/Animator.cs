@@ -10,7 +10,6 @@ namespace UnityEngine
         string state;
         double time;
         Dictionary<string, bool> bools;
-        AnimationClip clip;
 
         public void Play(string stateName)
         {
@@ -37,12 +36,7 @@ namespace UnityEngine
             {
                 return new AnimatorClipInfo[0];
             }
-            if (clip == null || clip.name != state)
-            {
-                clip = new AnimationClip { name = state };
-            }
-            clip.length = clipLength;
-            return new[] { new AnimatorClipInfo { clip = clip } };
+            return new[] { new AnimatorClipInfo { clip = new AnimationClip { name = state } } };
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
@@ -84,6 +78,5 @@ namespace UnityEngine
 
     public class AnimationClip : Object
     {
-        public float length { get; internal set; }
     }
 }

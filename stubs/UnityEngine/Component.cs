@@ -28,7 +28,7 @@ namespace UnityEngine
             return gameObject.GetComponents<T>();
         }
 
-        public void SendMessage(string methodName, object value = null)
+        public void SendMessage(string methodName, object value)
         {
             gameObject.SendMessage(methodName, value);
         }

@@ -84,8 +84,6 @@ namespace UnityEngine
             AndroidJavaObject.calls.Clear();
             AndroidJavaObject.activity = null;
             Application.isQuitting = false;
-            Application.targetFrameRate = -1;
-            QualitySettings.vSyncCount = 1;
             frameCount = 0;
             Time.time = 0f;
         }

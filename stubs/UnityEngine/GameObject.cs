@@ -12,10 +12,6 @@ namespace UnityEngine
         internal List<Component> components = new List<Component>();
         internal bool isAsset;
 
-        public GameObject() : this("New Game Object", false)
-        {
-        }
-
         public GameObject(string name) : this(name, false)
         {
         }
@@ -73,18 +69,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public Component GetComponent(Type type)
-        {
-            foreach (Component c in components)
-            {
-                if (type.IsInstanceOfType(c))
-                {
-                    return c;
-                }
-            }
-            return null;
-        }
-
         public T[] GetComponents<T>()
         {
             List<T> found = new List<T>();
@@ -122,7 +106,7 @@ namespace UnityEngine
             return c;
         }
 
-        public void SendMessage(string methodName, object value = null)
+        public void SendMessage(string methodName, object value)
         {
             foreach (Component c in components.ToArray())
             {
@@ -133,14 +117,13 @@ namespace UnityEngine
             }
         }
 
-        // "A/B/C": an active object named A (a root one when the path starts with "/"), then its
-        // active children by name.
+        // "A/B/C": an active object named A, then its active children by name.
         public static GameObject Find(string name)
         {
-            string[] parts = name.TrimStart('/').Split('/');
+            string[] parts = name.Split('/');
             foreach (GameObject go in all.ToArray())
             {
-                if (go.name != parts[0] || !go.activeInHierarchy || (name.StartsWith("/") && go.transform.parent != null))
+                if (go.name != parts[0] || !go.activeInHierarchy)
                 {
                     continue;
                 }
@@ -203,15 +186,11 @@ namespace UnityEngine
             }
         }
 
-        // An asset (Resources.Add) leaves the scene with its children: never updated nor found.
+        // An asset (Resources.Add) leaves the scene: never updated nor found, nor are its children.
         internal void MakeAsset()
         {
             isAsset = true;
             all.Remove(this);
-            foreach (Transform child in transform.children)
-            {
-                child.gameObject.MakeAsset();
-            }
         }
     }
 }

@@ -11,11 +11,6 @@ namespace UnityEngine
             Print(message);
         }
 
-        public static void LogWarning(object message)
-        {
-            Print(message);
-        }
-
         public static void LogError(object message)
         {
             Print(message);
@@ -32,7 +27,7 @@ namespace UnityEngine
     {
         internal static Dictionary<string, int> ints = new Dictionary<string, int>();
 
-        public static int GetInt(string key, int defaultValue = 0)
+        public static int GetInt(string key, int defaultValue)
         {
             return ints.TryGetValue(key, out int value) ? value : defaultValue;
         }
@@ -45,7 +40,7 @@ namespace UnityEngine
 
     public static class Application
     {
-        public static int targetFrameRate = -1;
+        public static int targetFrameRate;
 
         // Stand-in only: set by Quit; the host stops after the frame.
         public static bool isQuitting;
@@ -58,15 +53,13 @@ namespace UnityEngine
 
     public static class QualitySettings
     {
-        public static int vSyncCount = 1;
+        public static int vSyncCount;
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute
     {
     }
 
-    [AttributeUsage(AttributeTargets.Method)]
     public sealed class ContextMenu : Attribute
     {
         public ContextMenu(string itemName)

@@ -48,11 +48,6 @@ namespace UnityEngine
             return !(a == b);
         }
 
-        public static implicit operator bool(Object o)
-        {
-            return (object)o != null && o.alive;
-        }
-
         public static T Instantiate<T>(T original) where T : Object
         {
             return Clone(original, null, null);
@@ -83,10 +78,6 @@ namespace UnityEngine
                 if (!go.activeInHierarchy)
                 {
                     continue;
-                }
-                if (go is T g)
-                {
-                    found.Add(g);
                 }
                 foreach (Component c in go.components)
                 {
@@ -167,7 +158,7 @@ namespace UnityEngine
             return go;
         }
 
-        // Objects inside the copied tree become their copies; arrays and lists are copied, not shared.
+        // Objects inside the copied tree become their copies; arrays and dictionaries are copied, not shared.
         static object Remap(object value, Dictionary<Object, Object> map)
         {
             if (value is Object o)
@@ -183,22 +174,12 @@ namespace UnityEngine
                 }
                 return copy;
             }
-            if ((value is IList || value is IDictionary) && value.GetType().GetConstructor(Type.EmptyTypes) != null)
+            if (value is IDictionary dictionary)
             {
-                object copy = Activator.CreateInstance(value.GetType());
-                if (value is IList list)
+                IDictionary copy = (IDictionary)Activator.CreateInstance(value.GetType());
+                foreach (DictionaryEntry e in dictionary)
                 {
-                    foreach (object item in list)
-                    {
-                        ((IList)copy).Add(Remap(item, map));
-                    }
-                }
-                else
-                {
-                    foreach (DictionaryEntry e in (IDictionary)value)
-                    {
-                        ((IDictionary)copy).Add(e.Key, Remap(e.Value, map));
-                    }
+                    copy.Add(e.Key, Remap(e.Value, map));
                 }
                 return copy;
             }
@@ -221,18 +202,11 @@ namespace UnityEngine
                     go.transform.Attach(null);
                     go.MarkDestroyed();
                 }
-                else if (o is Component c && !(c is Transform))
+                else
                 {
-                    if (c is MonoBehaviour b && b.awoken)
-                    {
-                        b.Send("OnDestroy");
-                    }
+                    Component c = (Component)o;
                     c.gameObject.components.Remove(c);
                     c.destroyed = true;
-                }
-                else if (!(o is Component))
-                {
-                    o.destroyed = true;
                 }
             }
             pendingDestroys.Clear();

@@ -43,7 +43,6 @@ namespace UnityEngine
     {
         public Vector2 velocity;
         public float mass = 1f;
-        public float gravityScale = 1f;
         Vector2 force;
         HashSet<Collider2D> contacts;
 
@@ -105,7 +104,7 @@ namespace UnityEngine
 
         internal void Step(float step, float gravity, Collider2D[] colliders)
         {
-            velocity += new Vector2(0f, gravity * gravityScale * step) + force / mass * step;
+            velocity += new Vector2(0f, gravity * step) + force / mass * step;
             force = Vector2.zero;
             bool solid = Bottom(out float bottom, out Vector2 min, out Vector2 max);
             float centre = (min.y + max.y) / 2f;
@@ -151,18 +150,17 @@ namespace UnityEngine
                     {
                         (other.contacts ??= new HashSet<Collider2D>()).Add(own);
                     }
-                    SendMessage("OnCollisionEnter2D", new Collision2D { collider = c });
-                    c.SendMessage("OnCollisionEnter2D", new Collision2D { collider = own });
+                    SendMessage("OnCollisionEnter2D", new Collision2D());
+                    c.SendMessage("OnCollisionEnter2D", new Collision2D());
                 }
             }
             contacts = now;
         }
     }
 
-    public class Collider2D : Behaviour
+    public abstract class Collider2D : Behaviour
     {
         public bool isTrigger;
-        public Vector2 offset;
 
         public Rigidbody2D attachedRigidbody
         {
@@ -180,21 +178,7 @@ namespace UnityEngine
             }
         }
 
-        public bool OverlapPoint(Vector2 point)
-        {
-            return Physics2D.Live(this) && Contains(point);
-        }
-
-        internal virtual void GetBounds(out Vector2 min, out Vector2 max)
-        {
-            min = max = transform.position;
-        }
-
-        internal virtual bool Contains(Vector2 p)
-        {
-            GetBounds(out Vector2 min, out Vector2 max);
-            return p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y;
-        }
+        internal abstract void GetBounds(out Vector2 min, out Vector2 max);
     }
 
     public class BoxCollider2D : Collider2D
@@ -204,8 +188,7 @@ namespace UnityEngine
         internal override void GetBounds(out Vector2 min, out Vector2 max)
         {
             Vector3 s = transform.lossyScale;
-            Vector3 p = transform.position;
-            Vector2 centre = new Vector2(p.x + offset.x * s.x, p.y + offset.y * s.y);
+            Vector2 centre = transform.position;
             Vector2 half = new Vector2(Mathf.Abs(size.x * s.x), Mathf.Abs(size.y * s.y)) / 2f;
             min = centre - half;
             max = centre + half;
@@ -221,7 +204,7 @@ namespace UnityEngine
             Vector2[] world = new Vector2[points.Length];
             for (int i = 0; i < points.Length; i++)
             {
-                world[i] = transform.TransformPoint(points[i] + offset);
+                world[i] = transform.TransformPoint(points[i]);
             }
             return world;
         }
@@ -229,7 +212,7 @@ namespace UnityEngine
         internal override void GetBounds(out Vector2 min, out Vector2 max)
         {
             Vector2[] world = WorldPoints();
-            min = max = world.Length > 0 ? world[0] : (Vector2)transform.position;
+            min = max = world[0];
             foreach (Vector2 w in world)
             {
                 min = new Vector2(Mathf.Min(min.x, w.x), Mathf.Min(min.y, w.y));
@@ -237,7 +220,7 @@ namespace UnityEngine
             }
         }
 
-        internal override bool Contains(Vector2 p)
+        public bool OverlapPoint(Vector2 p)
         {
             Vector2[] w = WorldPoints();
             bool inside = false;
@@ -248,14 +231,12 @@ namespace UnityEngine
                     inside = !inside;
                 }
             }
-            return inside;
+            return inside && Physics2D.Live(this);
         }
     }
 
     public class Collision2D
     {
-        public Collider2D collider { get; internal set; }
-        public GameObject gameObject { get { return collider.gameObject; } }
     }
 
     public struct ContactPoint2D
@@ -264,26 +245,16 @@ namespace UnityEngine
 
     public enum ForceMode
     {
-        Force = 0,
-        Impulse = 1,
-        VelocityChange = 2,
-        Acceleration = 5
+        VelocityChange = 2
     }
 
     public class Rigidbody : Component
     {
         public Vector3 velocity;
-        public float mass = 1f;
 
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        public void AddForce(Vector3 force, ForceMode mode)
         {
-            switch (mode)
-            {
-                case ForceMode.Force: velocity += force / mass * Time.fixedDeltaTime; break;
-                case ForceMode.Acceleration: velocity += force * Time.fixedDeltaTime; break;
-                case ForceMode.Impulse: velocity += force / mass; break;
-                default: velocity += force; break;
-            }
+            velocity += force;
         }
     }
 

@@ -17,7 +17,7 @@ namespace UnityEngine.UI
 
     public class Graphic : MonoBehaviour
     {
-        protected bool useLegacyMeshGeneration { get; set; }
+        protected bool useLegacyMeshGeneration { set { } }
 
         // Stand-in only: vertices of the mesh built the last time the graphic was enabled.
         public int vertexCount { get; private set; }
@@ -33,7 +33,7 @@ namespace UnityEngine.UI
 
         protected virtual void OnPopulateMesh(VertexHelper vh)
         {
-            Rect r = rectTransform != null ? rectTransform.rect : new Rect(0f, 0f, 0f, 0f);
+            Rect r = rectTransform.rect;
             vh.Clear();
             vh.AddVert(new Vector3(r.xMin, r.yMin));
             vh.AddVert(new Vector3(r.xMin, r.yMax));
@@ -86,9 +86,7 @@ namespace UnityEngine.UI
         {
         }
 
-        public RectTransform content;
         public bool horizontal = true;
-        public bool vertical = true;
         public ScrollRectEvent onValueChanged = new ScrollRectEvent();
     }
 }
