@@ -325,6 +325,13 @@ public class Host
         {
             sb.AppendLine("other " + other.entity_name + ": " + other.gameObject.transform.position + " speed " + other.speed + " " + Animation(other.animator) + (other.render.flipX ? " facing left" : " facing right") + (other.isDead ? " dead" : " alive"));
         }
+        sb.AppendLine("sounds: " + string.Join(", ", Sounds()));
+        return sb.ToString();
+    }
+
+    // The clips that play now.
+    public static List<string> Sounds()
+    {
         List<string> sounds = new List<string>();
         foreach (AudioSource source in UnityEngine.Object.FindObjectsOfType<AudioSource>())
         {
@@ -333,11 +340,10 @@ public class Host
                 sounds.Add(source.clip.name);
             }
         }
-        sb.AppendLine("sounds: " + string.Join(", ", sounds));
-        return sb.ToString();
+        return sounds;
     }
 
-    static string Animation(Animator animator)
+    public static string Animation(Animator animator)
     {
         AnimatorClipInfo[] clips = animator.GetCurrentAnimatorClipInfo(0);
         return clips.Length == 0 ? "none" : clips[0].clip.name;

@@ -20,12 +20,6 @@ public class StageTests
         }
     }
 
-    static string Clip(Animator animator)
-    {
-        AnimatorClipInfo[] clips = animator.GetCurrentAnimatorClipInfo(0);
-        return clips.Length == 0 ? "" : clips[0].clip.name;
-    }
-
     // Seeds the engine's Random so that its next Range(min, max) gives wanted.
     static void Seed(int wanted, int min, int max)
     {
@@ -42,15 +36,7 @@ public class StageTests
 
     static int Playing(string clip)
     {
-        int n = 0;
-        foreach (AudioSource source in Object.FindObjectsOfType<AudioSource>())
-        {
-            if (source.isPlaying && source.clip.name == clip)
-            {
-                n++;
-            }
-        }
-        return n;
+        return Host.Sounds().FindAll(s => s == clip).Count;
     }
 
     static BossEntity StillBoss(Host host)
@@ -71,7 +57,7 @@ public class StageTests
 
         host.Stick(1, 30);
         Assert.Equal(-3f + 30 * player.horizontalSpeed, player.gameObject.transform.position.x, 3);
-        Assert.Equal("walk", Clip(player.animator));
+        Assert.Equal("walk", Host.Animation(player.animator));
         Assert.False(player.render.flipX);
         Assert.Equal(31, probe.updates);
         Assert.Equal(1u, probe.space);
@@ -104,7 +90,7 @@ public class StageTests
             {
                 host.RunFrames(1);
                 top = Mathf.Max(top, player.gameObject.transform.position.y);
-                clips.Add(Clip(player.animator));
+                clips.Add(Host.Animation(player.animator));
             }
             Assert.InRange(top, 2f, 3.5f);
             Assert.Equal(1.3f, player.gameObject.transform.position.y, 3);
@@ -305,7 +291,7 @@ public class StageTests
                 Object.Destroy(explosions.GetChild(i).gameObject);
             }
             Assert.True(player.isDead);
-            Assert.Equal("die", Clip(player.animator));
+            Assert.Equal("die", Host.Animation(player.animator));
             Assert.Equal(1, Playing("sounds/die"));
             Assert.Contains("server: die()", log.Text);
             Assert.NotNull(GameObject.Find("UIRoot/RestartBtn"));
@@ -321,7 +307,7 @@ public class StageTests
             Assert.Contains("server: restart()", log.Text);
         }
         Assert.False(player.isDead);
-        Assert.Equal("idle", Clip(player.animator));
+        Assert.Equal("idle", Host.Animation(player.animator));
         Assert.Null(GameObject.Find("UIRoot/RestartBtn"));
         Assert.Equal("当前生命次数:2", host.world.curLifeTime.text);
 
