@@ -182,8 +182,8 @@ public class BossEntity : BaseMono
 
     public void OnHitCountUpdate()
     {
-        // Each local hit removes 1 from hp. The server broadcast later lowers it further only if
-        // its value is smaller.
-        hp.Num -= 1;
+        // Each local hit removes 1 from hp, down to 0. The server broadcast later lowers it further
+        // only if its value is smaller.
+        if (hp.Num > 0) hp.Num -= 1;
     }
 }

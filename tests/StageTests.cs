@@ -160,6 +160,12 @@ public class StageTests
         host.RunFrames(1);
         Assert.InRange(boss.hp.Num, 90UL, 100UL);
 
+        // More local hits than the boss has HP leave it at 0; only the server kills it.
+        boss.hp.Num = 2;
+        host.RunFrames(30);
+        Assert.Equal("0/500", host.world.hpText.text);
+        Assert.False(boss.isDead);
+
         Assert.Null(GameObject.Find("Map1(Clone)/Gate"));
         host.Peer("Bob", "damage", "500");
         host.RunFrames(1);
