@@ -279,7 +279,7 @@ public class GridCellMgr : MonoBehaviour
             int start = Mathf.FloorToInt(posX / cell_w);
             // start and end are the first and last visible columns, with end capped at the last
             // column.
-            int end = Mathf.CeilToInt((posX + SR_size.x) / cell_w);
+            int end = Mathf.CeilToInt((posX + SR_size.x) / cell_w) - 1;
             if (end >= ColumnCount)
             {
                 end = ColumnCount - 1;

@@ -89,15 +89,16 @@ public class GridTests
         pool.ResetPosition();
         Assert.Equal(new Vector3(-200, 0, 0), pool.transform.localPosition);
 
-        // Horizontal: rows stay, columns scroll.
+        // Horizontal: rows stay, columns scroll; partly scrolled, every visible item still has a cell.
         GridCellMgr wide = Grid(true, new Vector2(100, 100));
         shown.Clear();
         wide.Init(60, onShow);
-        Assert.Equal(new[] { 0, 1, 2, 3, 4, 20, 21, 22, 23, 24, 40, 41, 42, 43, 44 }, shown);
-        shown.Clear();
-        wide.transform.localPosition -= new Vector3(100, 0, 0);
+        Assert.Equal(new[] { 0, 1, 2, 3, 20, 21, 22, 23, 40, 41, 42, 43 }, shown);
+        wide.transform.localPosition -= new Vector3(150, 0, 0);
         wide.transform.parent.GetComponent<ScrollRect>().onValueChanged.Invoke(Vector2.zero);
-        Assert.Equal(new[] { 5, 25, 45 }, shown);
+        shown.Clear();
+        wide.UpdateCells();
+        Assert.Equal(new[] { 1, 2, 3, 4, 5, 21, 22, 23, 24, 25, 41, 42, 43, 44, 45 }, shown);
 
         // No cell template: logged, and Init does nothing.
         TextWriter stdout = Console.Out;
