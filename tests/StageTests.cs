@@ -340,6 +340,8 @@ public class StageTests
         host.RunFrames(1);
         host.Stick(1, 185);
         Assert.Equal("当前关卡:2", host.world.curStage.text);
+        // Bob has dealt all the damage, so the player is second.
+        Assert.Equal("当前伤害排行:2", host.world.curDamageRank.text);
         Assert.Null(GameObject.Find("Map1(Clone)"));
         Assert.NotNull(GameObject.Find("Map2(Clone)"));
         Assert.Null(GameObject.Find("Map2(Clone)/Gate"));

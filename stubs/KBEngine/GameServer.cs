@@ -152,9 +152,7 @@ namespace KBEngine
 
         void ReqRank(Rec r, ushort page, ushort size, byte type)
         {
-            List<Rec>[] boards = { Board(a => a.damagerate), Board(a => a.damage), Board(a => a.deaths) };
-            for (int i = 0; i < 3; i++)
-                r.ranks[i] = (uint)boards[i].IndexOf(r) + 1;
+            List<Rec>[] boards = Rank(r);
             if (type < 1 || type > 3)
                 return;
             List<Rec> board = boards[type - 1];
@@ -163,6 +161,15 @@ namespace KBEngine
                 list.values.Add(new RANKDATA { idx = (ushort)(list.values.Count + 1), name = a.name, damagerate = a.damagerate, damage = a.damage, die = a.deaths });
             ushort pages = (ushort)Math.Max(1, (board.Count + size - 1) / Math.Max(1, (int)size));
             ToCaller(r, a => a.SC_sendRankList(list, pages, page, type));
+        }
+
+        // Sorts the three boards, highest first, and sets r's place on each.
+        List<Rec>[] Rank(Rec r)
+        {
+            List<Rec>[] boards = { Board(a => a.damagerate), Board(a => a.damage), Board(a => a.deaths) };
+            for (int i = 0; i < 3; i++)
+                r.ranks[i] = (uint)boards[i].IndexOf(r) + 1;
+            return boards;
         }
 
         List<Rec> Board(Func<Rec, ulong> key)
@@ -273,6 +280,7 @@ namespace KBEngine
             if (player == null)
                 return;
             Avatar me = (Avatar)app.player();
+            Rank(player);
             if (me.lifeTime.Num != player.lives) me.lifeTime.Num = player.lives;
             if (me.damage.Num != player.damage) me.damage.Num = player.damage;
             if (me.damagerate.Num != player.damagerate) me.damagerate.Num = player.damagerate;
