@@ -99,9 +99,8 @@ public class BossEntity : BaseMono
         int moveType = bossIndex;
         if (moveType == 1)
         {
-            // The int Random.Range upper bound is exclusive, so the last waypoint is never picked,
-            // and a single-entry list always gives index 0.
-            int randomIndex = UnityEngine.Random.Range(0, moveData.Count - 1);
+            // The int Random.Range upper bound is exclusive, so any waypoint can be picked.
+            int randomIndex = UnityEngine.Random.Range(0, moveData.Count);
             float x = float.Parse(moveData[randomIndex].x);
             float y = float.Parse(moveData[randomIndex].y);
             float time = float.Parse(moveData[randomIndex].time);
@@ -115,7 +114,7 @@ public class BossEntity : BaseMono
         {
             Debug.LogError("moveType == 2");
             render.color = Color.white;
-            int randomIndex1 = UnityEngine.Random.Range(0, moveData.Count - 1);
+            int randomIndex1 = UnityEngine.Random.Range(0, moveData.Count);
             float time = float.Parse(moveData[randomIndex1].time);
             Tweener tweenerFade = DOTweenModuleSprite.DOFade(render, 0, time);
             tweenerFade.SetEase(Ease.InQuad);
@@ -140,7 +139,7 @@ public class BossEntity : BaseMono
         else if (moveType == 2)
         {
             Debug.LogError("OnMoveComplete moveType == 2");
-            int randomIndex1 = UnityEngine.Random.Range(0, moveData.Count - 1);
+            int randomIndex1 = UnityEngine.Random.Range(0, moveData.Count);
             float x = float.Parse(moveData[randomIndex1].x);
             float y = float.Parse(moveData[randomIndex1].y);
             float time = float.Parse(moveData[randomIndex1].time);

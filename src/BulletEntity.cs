@@ -74,11 +74,9 @@ public class BulletEntity : BaseMono
             {
                 isReachEnd = true;
                 Recycle();
-                world.hitBossCnt++;
-                // Every 100 hits are reported to the server as one damage call. Hits from mirrored
-                // players' bullets still raise the count but never send, and the count is shared
-                // across all bullets.
-                if (world.hitBossCnt >= 100 && isPlayerBullet)
+                // Every 100 of the player's own hits are reported to the server as one damage call.
+                // Hits from mirrored players' bullets only lower the local HP.
+                if (isPlayerBullet && ++world.hitBossCnt >= 100)
                 {
                     world.hitBossCnt = 0;
                     world.playerEntity.avatar.baseEntityCall.CS_DamageBoss(100,1);

@@ -144,7 +144,7 @@ public class OtherPlayerEntity : BaseMono
         frameCnt++;
         // The wrap at 3000 keeps the counter small. Since 3000 is a multiple of 5, the firing
         // rhythm does not break.
-        if (frameCnt > 3000)
+        if (frameCnt >= 3000)
         {
             frameCnt = 0;
         }

@@ -290,7 +290,7 @@ public partial class PlayerEntity : BaseMono
 		// The counter wraps at 3000, so it never grows without bound. 3000 is a multiple of 5, so
 		// the fire rhythm stays even across the wrap.
 		frameCnt++;
-		if (frameCnt > 3000)
+		if (frameCnt >= 3000)
 		{
 			frameCnt = 0;
 		}

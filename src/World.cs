@@ -639,10 +639,9 @@ public class World : MonoBehaviour
     void Update()
     {
 
-        // The counter wraps at 3000. Both 3000 and the reset value 0 are multiples of 3, so
-        // bullets move on two frames in a row at the wrap.
+        // The counter wraps at 3000, a multiple of 3, so bullets keep moving every 3rd frame.
         frameCnt++;
-        if (frameCnt > 3000)
+        if (frameCnt >= 3000)
         {
             frameCnt = 0;
         }

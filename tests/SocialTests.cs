@@ -49,22 +49,23 @@ public class SocialTests
         // The player stops firing, so every shot below is the peer's.
         host.world.playerEntity.TouchedToDeath();
         host.Peer("Bob", "join", "");
-        host.world.hitBossCnt = 150;
+        // One more counted hit would report damage.
+        host.world.hitBossCnt = 99;
         Transform boss = host.world.bossEntity.go.transform;
         boss.DOKill();
         host.server.PeerMove(host.peers["Bob"], boss.position.x - 0.6f, boss.position.y);
         host.RunFrames(60);
-        Assert.True(host.world.hitBossCnt > 155);
-        Assert.True(host.world.bossEntity.hp.Num < 500);
+        Assert.Equal(99, host.world.hitBossCnt);
+        Assert.True(host.world.bossEntity.hp.Num < 490);
         Avatar me = host.world.playerEntity.avatar;
         Assert.Equal(0ul, me.damage.Num);
         Assert.Equal(500ul, me.bossList.values[0].hp);
 
         host.Peer("Bob", "die", "");
         host.RunFrames(5);
-        int hits = host.world.hitBossCnt;
+        ulong hp = host.world.bossEntity.hp.Num;
         host.RunFrames(60);
-        Assert.Equal(hits, host.world.hitBossCnt);
+        Assert.Equal(hp, host.world.bossEntity.hp.Num);
     }
 
     [Fact]

@@ -137,6 +137,68 @@ public class StageTests
     }
 
     [Fact]
+    public void ShotsAndBulletStepsKeepTheirRhythmAcrossTheCounterWrap()
+    {
+        Host host = new Host("Alice");
+        StillBoss(host);
+        List<BulletEntity> pool = host.world.bulletPools;
+        host.RunFrames(2980);
+        List<int> shots = new List<int>();
+        List<int> steps = new List<int>();
+        for (int frame = 0; frame < 40; frame++)
+        {
+            List<BulletEntity> flying = pool.FindAll(b => b.isInUse);
+            List<float> xs = flying.ConvertAll(b => b.go.transform.position.x);
+            pool.ForEach(b => b.BirthPos = Vector3.zero);
+            host.RunFrames(1);
+            if (pool.Exists(b => b.BirthPos != Vector3.zero))
+            {
+                shots.Add(frame);
+            }
+            for (int i = 0; i < flying.Count; i++)
+            {
+                if (flying[i].isInUse && flying[i].go.transform.position.x != xs[i])
+                {
+                    steps.Add(frame);
+                    break;
+                }
+            }
+        }
+        Assert.True(shots.Count >= 7 && steps.Count >= 12);
+        for (int i = 1; i < shots.Count; i++)
+        {
+            Assert.Equal(5, shots[i] - shots[i - 1]);
+        }
+        for (int i = 1; i < steps.Count; i++)
+        {
+            Assert.Equal(3, steps[i] - steps[i - 1]);
+        }
+    }
+
+    [Fact]
+    public void BossesCanPickTheirLastWaypoint()
+    {
+        Host host = new Host("Alice");
+        BossEntity boss = StillBoss(host);
+        Seed(5, 0, 6);
+        boss.BeginMove();
+        bool reached = false;
+        for (int i = 0; i < 300 && !reached; i++)
+        {
+            host.RunFrames(1);
+            reached = boss.go.transform.position == new Vector3(2.8f, 1.2f, 0f);
+        }
+        Assert.True(reached);
+
+        ((Avatar)KBEngineApp.app.player()).EnterSpace(2);
+        host.RunFrames(2);
+        boss = StillBoss(host);
+        Seed(5, 0, 6);
+        boss.OnMoveComplete();
+        Assert.True(boss.go.transform.localPosition == new Vector3(2.8f, 1.1f, 0f));
+    }
+
+    [Fact]
     public void HitsLowerTheBossAndTheServerBringsItDown()
     {
         Host host = new Host("Alice");
