@@ -27,13 +27,13 @@ public class Boss2Skill : BossSkillBase
 
     /// <summary>
     /// idx is ignored and the pattern is chosen at random. Random.Range with ints excludes the
-    /// upper bound, so postion is 1 to 4, and a roll of 4 starts no skill at all.
+    /// upper bound, so postion is 1 to 3.
     /// </summary>
     public override void StartSkill(int idx, DoTweenTimerCallBack cb)
     {
-        // Stored here, but none of the shown skill paths invokes it.
+        // Called when the skill's animation ends.
         skillEndCb = cb;
-        int postion = Random.Range(1, 5);
+        int postion = Random.Range(1, 4);
         if (postion == 1)
         {
             world.bossEntity.animator.SetBool("skill1", true);
@@ -43,6 +43,8 @@ public class Boss2Skill : BossSkillBase
             Helper.DoTweenTimer(5,null,(obj) =>
             {
                 world.bossEntity.animator.SetBool("skill1", false);
+                if (skillEndCb != null)
+                    skillEndCb(null);
             });
         }
         else if (postion == 2)
@@ -53,6 +55,8 @@ public class Boss2Skill : BossSkillBase
             Helper.DoTweenTimer(5, null, (obj) =>
             {
                 world.bossEntity.animator.SetBool("skill2", false);
+                if (skillEndCb != null)
+                    skillEndCb(null);
             });
         }
         else if (postion == 3)
@@ -62,6 +66,8 @@ public class Boss2Skill : BossSkillBase
             Helper.DoTweenTimer(5, null, (obj) =>
             {
                 world.bossEntity.animator.SetBool("skill3", false);
+                if (skillEndCb != null)
+                    skillEndCb(null);
             });
         }
     }

@@ -228,10 +228,10 @@ public class GridCellMgr : MonoBehaviour
 
     public void ResetPosition() {
         if (mHorizontal) {
-            transform.localPosition = new Vector3(0, transform.localPosition.y, transform.localPosition.z);
+            transform.localPosition = new Vector3(-SR_size.x / 2, transform.localPosition.y, transform.localPosition.z);
         }
         else {
-            transform.localPosition = new Vector3(transform.localPosition.x, 0 , transform.localPosition.z);
+            transform.localPosition = new Vector3(transform.localPosition.x, SR_size.y / 2, transform.localPosition.z);
         }
     }
     /// <summary>
@@ -466,9 +466,9 @@ public class GridCellMgr : MonoBehaviour
             }
             else
             {
-                // Kills running tweens on this object so a new scroll does not fight an earlier
+                // Kills running tweens on the content so a new scroll does not fight an earlier
                 // one.
-                anima.DOKill();
+                mRTrans.DOKill();
             }
             // Tweens over 0.3 s. The instant branch below snaps instead.
             mRTrans.DOLocalMove(tmpPos, 0.3f, false);
@@ -509,17 +509,6 @@ public class GridCellMgr : MonoBehaviour
         RawShow = RawShow == 0 ? 1 : RawShow;
         ColumnShow = ColumnShow == 0 ? 1 : ColumnShow;
 
-        if (mHorizontal) {
-            // sizeDelta uses the RawCount and ColumnCount that were current before they are
-            // recomputed below.
-            mRTrans.sizeDelta = new Vector2(ColumnCount * cell_w, SR_size.y);
-        }
-        else {
-            mRTrans.sizeDelta = new Vector2(SR_size.x,  RawCount * cell_h);
-        }
-        mRTrans.pivot = new Vector2(0, 1);
-        mRTrans.localPosition = new Vector3(-SR_size.x / 2, SR_size.y / 2, 0);
-
         if (mHorizontal)
         {
             RawCount = RawShow;
@@ -530,6 +519,15 @@ public class GridCellMgr : MonoBehaviour
             RawCount = Mathf.CeilToInt((float)childCount / (float)ColumnShow);
             ColumnCount = ColumnShow;
         }
+
+        if (mHorizontal) {
+            mRTrans.sizeDelta = new Vector2(ColumnCount * cell_w, SR_size.y);
+        }
+        else {
+            mRTrans.sizeDelta = new Vector2(SR_size.x,  RawCount * cell_h);
+        }
+        mRTrans.pivot = new Vector2(0, 1);
+        mRTrans.localPosition = new Vector3(-SR_size.x / 2, SR_size.y / 2, 0);
 
         for (int i = 0; i < transform.childCount; i++)
         {

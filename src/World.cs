@@ -322,10 +322,9 @@ public class World : MonoBehaviour
 
     void OnClickRankBtn()
     {
-        Utils.Singleton<BgmMgr>.Instance().PlayOnceSound("sounds/btnsound", 1f);
         rankPanel.gameObject.SetActive(true);
-        // Opening the panel always requests page 1 of board 1, with 5 rows per page.
-        playerEntity.avatar.baseEntityCall.CS_reqRank(1, 5, 1);
+        // Opening the panel always shows page 1 of board 1, with 5 rows per page.
+        OnClickTechBtn();
 
     }
 

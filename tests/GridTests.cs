@@ -87,7 +87,7 @@ public class GridTests
         pool.ScrollTo(1, false);
         Assert.Equal(150f, pool.transform.localPosition.y, 3);
         pool.ResetPosition();
-        Assert.Equal(new Vector3(-200, 0, 0), pool.transform.localPosition);
+        Assert.Equal(new Vector3(-200, 150, 0), pool.transform.localPosition);
 
         // Horizontal: rows stay, columns scroll; partly scrolled, every visible item still has a cell.
         GridCellMgr wide = Grid(true, new Vector2(100, 100));

@@ -307,8 +307,9 @@ public class StageTests
         Transform rings = skills.GetChild(6);
         PlayerEntity player = host.world.playerEntity;
 
-        // Stars on eight rays turn once in 5 s.
-        Seed(1, 1, 5);
+        // Stars on eight rays turn once in 5 s, and the skill's end reaches the boss.
+        Seed(1, 1, 4);
+        boss.BossState = 2;
         boss.bossSkill.StartSkill(1, boss.skillEndCb);
         Transform ring = rings.GetChild(0);
         Assert.InRange(ring.childCount, 10, 29);
@@ -322,9 +323,10 @@ public class StageTests
         host.RunFrames(160);
         Assert.Equal(0, rings.childCount);
         Assert.False(boss.animator.GetBool("skill1"));
+        Assert.Equal(1, boss.BossState);
 
         // Stars on four rays stay on the axes.
-        Seed(2, 1, 5);
+        Seed(2, 1, 4);
         boss.bossSkill.StartSkill(1, boss.skillEndCb);
         ring = rings.GetChild(0);
         for (int i = 0; i < ring.childCount; i++)
@@ -335,10 +337,16 @@ public class StageTests
         Assert.True(boss.animator.GetBool("skill2"));
 
         // Stars drift from random points.
-        Seed(3, 1, 5);
+        Seed(3, 1, 4);
         boss.bossSkill.StartSkill(1, boss.skillEndCb);
         Assert.InRange(skills.GetChild(7).childCount, 20, 29);
         Assert.True(boss.animator.GetBool("skill3"));
+
+        // Every roll casts a skill.
+        int pieces = rings.childCount + skills.GetChild(7).childCount;
+        Seed(4, 1, 5);
+        boss.bossSkill.StartSkill(1, boss.skillEndCb);
+        Assert.True(rings.childCount + skills.GetChild(7).childCount > pieces);
     }
 
     [Fact]
