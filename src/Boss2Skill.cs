@@ -27,14 +27,14 @@ public class Boss2Skill : BossSkillBase
 
     /// <summary>
     /// idx is ignored and the pattern is chosen at random. Random.Range with ints excludes the
-    /// upper bound, so postion is 1 to 3.
+    /// upper bound, so pattern is 1 to 3.
     /// </summary>
     public override void StartSkill(int idx, DoTweenTimerCallBack cb)
     {
         // Called when the skill's animation ends.
         skillEndCb = cb;
-        int postion = Random.Range(1, 4);
-        if (postion == 1)
+        int pattern = Random.Range(1, 4);
+        if (pattern == 1)
         {
             world.bossEntity.animator.SetBool("skill1", true);
             StartSkillOne();
@@ -47,7 +47,7 @@ public class Boss2Skill : BossSkillBase
                     skillEndCb(null);
             });
         }
-        else if (postion == 2)
+        else if (pattern == 2)
         {
             Debug.LogError("StartSkillThree");
             world.bossEntity.animator.SetBool("skill2", true);
@@ -59,7 +59,7 @@ public class Boss2Skill : BossSkillBase
                     skillEndCb(null);
             });
         }
-        else if (postion == 3)
+        else if (pattern == 3)
         {
             world.bossEntity.animator.SetBool("skill3", true);
             StartSkillThree();

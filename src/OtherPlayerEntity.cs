@@ -112,8 +112,8 @@ public class OtherPlayerEntity : BaseMono
         Vector3 pos = gameObject.transform.position;
         // Anchors the talk bubble 0.4 to the right of and 0.3 above the player, converted into
         // UI-root local space.
-        Vector3 openUIPos = world.worldCamera.WorldToScreenPoint(new Vector3(pos.x + 0.4f, pos.y + 0.3f, pos.z));
-        RectTransformUtility.ScreenPointToLocalPointInRectangle(world.UIRoot.GetComponent<RectTransform>(), openUIPos, world.worldCamera , out Vector2 posOut);
+        Vector3 screenPos = world.worldCamera.WorldToScreenPoint(new Vector3(pos.x + 0.4f, pos.y + 0.3f, pos.z));
+        RectTransformUtility.ScreenPointToLocalPointInRectangle(world.UIRoot.GetComponent<RectTransform>(), screenPos, world.worldCamera , out Vector2 posOut);
         popTalk.transform.localPosition = posOut;
     }
 
@@ -160,16 +160,16 @@ public class OtherPlayerEntity : BaseMono
         BulletEntity bullet = world.GetAvaliableBullet();
         // When flipped, the player faces left, so the muzzle offset is on the left.
         Vector3 offset = render.flipX ? new Vector2(-0.1f, 0) : new Vector2(0.1f, 0);
-        Vector2 href = gameObject.transform.position + offset;
+        Vector2 shootPoint = gameObject.transform.position + offset;
         if (bullet != null)
         {
             // Marks the shot as non-player, so its hits never send damage to the server.
             bullet.isPlayerBullet = false;
-            bullet.go.transform.position = href;
+            bullet.go.transform.position = shootPoint;
             bullet.isInUse = true;
-            bullet.BirthPos = href;
+            bullet.BirthPos = shootPoint;
             // Destination points the opposite way from Diretion, which follows the facing.
-            bullet.Destination = render.flipX ? href + new Vector2(3, 0) : href + new Vector2(-3, 0);
+            bullet.Destination = render.flipX ? shootPoint + new Vector2(3, 0) : shootPoint + new Vector2(-3, 0);
             bullet.Diretion = render.flipX ? Vector2.left : Vector2.right;
         }
     }

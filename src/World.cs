@@ -561,9 +561,9 @@ public class World : MonoBehaviour
         curLifeTime.text = "当前生命次数:" + playerEntity.avatar.lifeTime.Num;
     }
 
-    public void SC_CurOnlineNum(uint arg1)
+    public void SC_CurOnlineNum(uint num)
     {
-        onlineNum.text = "当前在线:" + arg1;
+        onlineNum.text = "当前在线:" + num;
     }
 
     public void OnShowCell(GameObject go, int i, int realIdx)
@@ -587,38 +587,38 @@ public class World : MonoBehaviour
             value.text = rank.die.ToString();
         }
     }
-    public void SC_sendRankList(RANKDATA_LIST arg1, ushort arg2, ushort arg3, byte arg4)
+    public void SC_sendRankList(RANKDATA_LIST list, ushort totalPage, ushort page, byte type)
     {
         // The paging state is stored before the empty check. An empty page still moves tmpPage and
         // tmpType but leaves the grid showing the old rows.
-        tmpRankData = arg1;
-        tmpTotalPage = arg2;
-        tmpPage = arg3;
-        tmpType = arg4;
-        if (arg1.values.Count == 0)
+        tmpRankData = list;
+        tmpTotalPage = totalPage;
+        tmpPage = page;
+        tmpType = type;
+        if (list.values.Count == 0)
         {
             return;
         }
 
-        // arg4 picks the board: 1 is damage rate, 2 is damage and 3 is deaths, the same codes
+        // type picks the board: 1 is damage rate, 2 is damage and 3 is deaths, the same codes
         // OnShowCell uses.
-        if (arg4 == 1)
+        if (type == 1)
         {
-            content1Grid.Init(arg1.values.Count, OnShowCell);
+            content1Grid.Init(list.values.Count, OnShowCell);
             content1.transform.Find("myrank").GetComponent<Text>().text = "我的排名:" + playerEntity.avatar.damagerateRank.Num;
             content1.transform.Find("myvalue").GetComponent<Text>().text = playerEntity.avatar.damagerate.Num.ToString();
         }
 
-        if (arg4 == 2)
+        if (type == 2)
         {
-            content2Grid.Init(arg1.values.Count, OnShowCell);
+            content2Grid.Init(list.values.Count, OnShowCell);
             content2.transform.Find("myrank").GetComponent<Text>().text = "我的排名:" + playerEntity.avatar.damageRank.Num;
             content2.transform.Find("myvalue").GetComponent<Text>().text = playerEntity.avatar.damage.Num.ToString();
         }
 
-        if (arg4 == 3)
+        if (type == 3)
         {
-            content3Grid.Init(arg1.values.Count, OnShowCell);
+            content3Grid.Init(list.values.Count, OnShowCell);
             content3.transform.Find("myrank").GetComponent<Text>().text = "我的排名:" + playerEntity.avatar.dietimeRank.Num;
             content3.transform.Find("myvalue").GetComponent<Text>().text = playerEntity.avatar.dietime.Num.ToString();
         }
