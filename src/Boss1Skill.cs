@@ -87,13 +87,12 @@ public class Boss1Skill : BossSkillBase
 
         sr.DOFade(1f, 3f).onComplete = () =>
         {
-            Vector3 move = world.playerEntity.position;
             // Aimed once, when the 3 s fade ends; the path does not follow the player afterwards.
-            Vector3 ormove = world.playerEntity.gameObject.transform.position - temp.transform.position;
+            Vector3 toPlayer = world.playerEntity.gameObject.transform.position - temp.transform.position;
             // Ends 10 units along that direction. A player 3 units to the right gives an end point
             // 10 units to the right.
-            Vector3 m = ormove.normalized * 10.0f + temp.transform.position;
-            Tweener t = temp.transform.DOMove(m, 2.5f);
+            Vector3 end = toPlayer.normalized * 10.0f + temp.transform.position;
+            Tweener t = temp.transform.DOMove(end, 2.5f);
             // Waits 1 s, then flies for 2.5 s at constant speed.
             t.SetDelay(1f);
             t.SetEase(Ease.Linear);
@@ -144,7 +143,6 @@ public class Boss1Skill : BossSkillBase
         GameObject temp =  GameObject.Instantiate(fireExplode);
         temp.transform.parent = skill3Root.transform;
         temp.transform.position = startPos;
-        SpriteRenderer sr = temp.GetComponent<SpriteRenderer>();
         SkillDynamicCollider col = temp.GetComponent<SkillDynamicCollider>();
         col.player = world.playerEntity;
         // The animator is enabled after the 3 s grow, and this event splits the burst.
@@ -193,7 +191,7 @@ public class Boss1Skill : BossSkillBase
         {
             // Diagonals are not normalised, so they travel 5√2 ≈ 7.07 units against 5 for the
             // straight shards.
-            end = new Vector3(1f, 1f) * 5 + (Vector3) pos;
+            end = new Vector3(1f, 1f) * 5 + pos;
         }
         else if (i == 3)
         {
@@ -202,7 +200,7 @@ public class Boss1Skill : BossSkillBase
         }
         else if (i == 4)
         {
-            end = new Vector3(1f, -1f) * 5 + (Vector3) pos;
+            end = new Vector3(1f, -1f) * 5 + pos;
         }
         else if (i == 5)
         {
@@ -211,7 +209,7 @@ public class Boss1Skill : BossSkillBase
         }
         else if (i == 6)
         {
-            end = new Vector3(-1f, -1f) * 5 + (Vector3) pos;
+            end = new Vector3(-1f, -1f) * 5 + pos;
         }
         else if (i == 7)
         {
@@ -220,16 +218,13 @@ public class Boss1Skill : BossSkillBase
         }
         else if (i == 8)
         {
-            end = new Vector3(-1f, 1f) * 5 + (Vector3) pos;
+            end = new Vector3(-1f, 1f) * 5 + pos;
         }
         SpriteRenderer sr = temp.GetComponent<SpriteRenderer>();
         BoxCollider2D collider = temp.GetComponent<BoxCollider2D>();
         // Zero-length fade. The move starts from its completion callback.
         sr.DOFade(1f, 0f).onComplete = () =>
         {
-            Vector3 move = world.playerEntity.position;
-            Vector3 ormove = world.playerEntity.gameObject.transform.position - temp.transform.position;
-            
             Tweener t = temp.transform.DOMove(end, 2.5f);
             t.SetEase(Ease.Linear);
             t.onUpdate = () =>

@@ -215,7 +215,7 @@ public class Boss2Skill : BossSkillBase
         {
             // Each star destroys itself when it arrives, so the stars of one cast can outlive the
             // 5 second animation.
-            GameObject.Destroy(go.gameObject);
+            GameObject.Destroy(go);
         };
     }
 

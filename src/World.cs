@@ -39,7 +39,7 @@ public class World : MonoBehaviour
         QualitySettings.vSyncCount = 0;
         // This object survives scene loads, so event registrations and pooled state persist across
         // scenes.
-        DontDestroyOnLoad(gameObject.transform.gameObject);
+        DontDestroyOnLoad(gameObject);
         // An outside scene loader is expected to call this delegate. Only the "world" scene
         // triggers setup.
         worldSceneLoadedCb = OnLoadedWorldScene;
@@ -66,7 +66,7 @@ public class World : MonoBehaviour
         // grows over about 301 frames after the scene loads.
         for (int i = 0; i <= 300; i++)
         {
-            GameObject go = GameObject.Instantiate(bulletTmp) as GameObject;
+            GameObject go = GameObject.Instantiate(bulletTmp);
             go.transform.parent = bulletRoot.transform;
             go.transform.position = new Vector3(100, 100, 0);
             go.transform.localEulerAngles = Vector3.zero;
@@ -149,7 +149,7 @@ public class World : MonoBehaviour
             return;
         }
 
-        go = GameObject.Instantiate(go) as GameObject;
+        go = GameObject.Instantiate(go);
 
 
         go.transform.parent = bossRoot.transform;
@@ -235,7 +235,7 @@ public class World : MonoBehaviour
         // checks renderObj.
         OtherPlayerEntity otherEntity = othersEntity[other.id];
 
-        GameObject pop = GameObject.Instantiate(poptalkTmp) as GameObject;
+        GameObject pop = GameObject.Instantiate(poptalkTmp);
         pop.transform.parent = poptalkRoot.transform;
         Vector3 worldpos = otherEntity.gameObject.transform.position;
 
@@ -267,7 +267,7 @@ public class World : MonoBehaviour
 
     void PlayerTalk(string content)
     {
-        GameObject pop = GameObject.Instantiate(poptalkTmp) as GameObject;
+        GameObject pop = GameObject.Instantiate(poptalkTmp);
         pop.transform.parent = poptalkRoot.transform;
         Vector3 worldpos = playerEntity.gameObject.transform.position;
 
@@ -685,7 +685,7 @@ public class World : MonoBehaviour
     {
         GameObject.Destroy(bossEntity.go);
         // When the boss dies, the gate to the next stage is shown.
-        map.transform.Find("Gate").gameObject.gameObject.SetActive(true);
+        map.transform.Find("Gate").gameObject.SetActive(true);
 
     }
 
@@ -778,7 +778,7 @@ public class World : MonoBehaviour
 
         // The direction components are remapped into Euler order as (y, z, x). set_direction uses
         // the same mapping.
-        player = (GameObject)GameObject.Instantiate(avatarPerfab, new Vector3(avatar.position.x, y, avatar.position.z),
+        player = GameObject.Instantiate(avatarPerfab, new Vector3(avatar.position.x, y, avatar.position.z),
                         Quaternion.Euler(new Vector3(avatar.direction.y, avatar.direction.z, avatar.direction.x)));
 
         playerEntity = new PlayerEntity(this);
